@@ -35,6 +35,7 @@ public class GameApplication : MonoBehaviour
         buildApp = true;
         accountTest = false;
         Instance = this;
+        _ex_reporter = new ExceptionReporter();
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
         Application.targetFrameRate = 60;
         Application.runInBackground = true;
@@ -127,12 +128,11 @@ public class GameApplication : MonoBehaviour
 
     private void _OnSharecallback()
     {
-        // The callback is disposed but the field is kept, so a second share notification with no
-        // new ShareLink calls the disposed function.
         if(_share_callback != null)
         {
             _share_callback.Call<int>(1);
             _share_callback.Dispose(); 
+            _share_callback = null;
         }
     }
     #endregion
@@ -154,8 +154,6 @@ public class GameApplication : MonoBehaviour
 
     public void InitBugly(string androidID, string iosID)
     {
-        // Nothing assigns _ex_reporter here, so these Bugly calls act only when a reporter has
-        // been set.
         if (_ex_reporter != null)
         {
             _ex_reporter.init(androidID, iosID);

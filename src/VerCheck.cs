@@ -18,6 +18,7 @@ public class VerCheck : MonoBehaviour {
 	public bool isDXYGFF = true; //true,代表连接顶象服务器,false跳转本机环境下载资源
 	public securityConnection conn; //顶象服务器信息
 	public bool isGFF;
+	public string configServer = "203.0.113.10:6789"; //配置服务器
 	private void Awake()
 	{
 		Instance = this;
@@ -92,7 +93,7 @@ public class VerCheck : MonoBehaviour {
 
 		isDXYGFF = false;
 		isGFF = false;
-		string init_url = "http://203.0.113.10:6789/NewFKtest/config/init2_1.json";
+		string init_url = "http://" + configServer + "/NewFKtest/config/init2_1.json";
 		if (isGFF || isDXYGFF)
 		{
 			if (isGFF)

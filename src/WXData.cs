@@ -5,13 +5,14 @@ public static class WXData
     private static string _accessToken;
     private static string _refreshToken;
     private static string _openid;
+    public static string ApiBase = "https://api.weixin.qq.com";
 
     /// <summary>
     /// 获得申请令牌url连接
     /// </summary>
     public static string GetApplyTokenURL(string code)
     {
-        return string.Format("https://api.weixin.qq.com/sns/oauth2/access_token?appid={0}&secret={1}&code={2}&grant_type=authorization_code", _appId, _appSecret, code);
+        return ApiBase + string.Format("/sns/oauth2/access_token?appid={0}&secret={1}&code={2}&grant_type=authorization_code", _appId, _appSecret, code);
     }
 
     /// <summary>
@@ -19,7 +20,7 @@ public static class WXData
     /// </summary>
     public static string GetCheckTokenURL()
     {
-        return string.Format("https://api.weixin.qq.com/sns/auth?access_token={0}&openid={1}", _accessToken, _openid);
+        return ApiBase + string.Format("/sns/auth?access_token={0}&openid={1}", _accessToken, _openid);
     }
 
     /// <summary>
@@ -27,7 +28,7 @@ public static class WXData
     /// </summary>
     public static string GetRefreshTokenURL()
     {
-        return string.Format("https://api.weixin.qq.com/sns/oauth2/refresh_token?appid={0}&grant_type=refresh_token&refresh_token={1}", _appId, _refreshToken);
+        return ApiBase + string.Format("/sns/oauth2/refresh_token?appid={0}&grant_type=refresh_token&refresh_token={1}", _appId, _refreshToken);
     }
 
     /// <summary>
@@ -35,7 +36,7 @@ public static class WXData
     /// </summary>
     public static string GetUserInfoURL()
     {
-        return string.Format("https://api.weixin.qq.com/sns/userinfo?access_token={0}&openid={1}", _accessToken, _openid);
+        return ApiBase + string.Format("/sns/userinfo?access_token={0}&openid={1}", _accessToken, _openid);
     }
 
     public static string RefreshToken

@@ -1,0 +1,9 @@
+function Main()
+	require "base.game.main"
+end
+
+function OnApplicationPause()
+end
+
+function OnApplicationActive()
+end

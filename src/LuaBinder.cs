@@ -1,0 +1,9 @@
+using LuaInterface;
+
+public static class LuaBinder
+{
+	public static void Bind(LuaState L)
+	{
+		DSAnimationCurveWrap.Register(L);
+	}
+}

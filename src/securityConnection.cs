@@ -1,0 +1,5 @@
+public struct securityConnection
+{
+	public string ip;
+	public int port;
+}
