@@ -24,7 +24,7 @@ public static class StubServer
             string access = Guid.NewGuid().ToString("N"), refresh = Guid.NewGuid().ToString("N");
             accessTokens[access] = (openid, DateTime.UtcNow.AddSeconds(7200));
             refreshTokens[refresh] = openid;
-            return Results.Json(new { access_token = access, expires_in = 7200, refresh_token = refresh, openid, scope = "snsapi_userinfo" });
+            return Results.Json(new { errcode = 0, access_token = access, expires_in = 7200, refresh_token = refresh, openid, scope = "snsapi_userinfo" });
         }
 
         bool Valid(string token, string openid)

@@ -36,7 +36,7 @@ namespace MiniJSON
                 case JsonValueKind.String:
                     return e.GetString();
                 case JsonValueKind.Number:
-                    return e.TryGetInt32(out int i) ? i : e.TryGetInt64(out long l) ? l : e.GetDouble();
+                    return e.TryGetInt32(out int i) ? i : e.TryGetInt64(out long l) ? (object)l : e.GetDouble();
                 case JsonValueKind.True:
                 case JsonValueKind.False:
                     return e.GetBoolean();
