@@ -76,6 +76,7 @@ namespace UnityEngine
             }
         }
 
+        // The pixels are read where they are set: there is no GPU copy to bring up to date.
         public void Apply()
         {
         }
