@@ -108,7 +108,7 @@ public class GameApplication : MonoBehaviour
         string[] d = System.IO.Directory.GetFiles(LuaConst.luaResDir + "/" + dir, "*.lua", System.IO.SearchOption.AllDirectories);
         foreach (var item in d)
         {
-            string lua_name = bundle + "." + System.IO.Path.GetFileNameWithoutExtension(item);
+            string lua_name = bundle + "." + System.IO.Path.ChangeExtension(System.IO.Path.GetRelativePath(LuaConst.luaResDir + "/" + dir, item), null).Replace(System.IO.Path.DirectorySeparatorChar, '.');
             (LuaClient.Instance as DSLuaClient).Reload(lua_name);
         }
     }

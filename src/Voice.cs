@@ -29,7 +29,7 @@ public static class Voice {
         } else {
             second = 10;
         }
-        int length = Microphone.GetPosition(null);
+        int length = Microphone.IsRecording(null) ? pos : _clip.samples;
         Microphone.End(null);
         if (second < 1) {
             _clip = null;

@@ -32,11 +32,14 @@ public class LuaTests
         using Game game = new Game();
         game.Write(Module, "runs = (runs or 0) + 1");
         game.Write("NewFKtest/base/game/1.0.1/other.lua", "");
+        game.Write("NewFKtest/base/game/1.0.1/ui/hall.lua", "halls = (halls or 0) + 1");
         GameApplication app = game.Started();
+        Game.Lua<object>("require 'base.game.ui.hall'");
         LuaTable data = Game.Lua<LuaTable>("return { bundle = 'base.game' }");
         app.UnExtendLua(data);
         Assert.Equal(2.0, Game.Lua<double>("require 'base.game.main' return runs"));
         Assert.Null(Game.Lua<object>("return package.loaded['base.game.other']"));
+        Assert.Equal(2.0, Game.Lua<double>("require 'base.game.ui.hall' return halls"));
     }
 
     [Fact]

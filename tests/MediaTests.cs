@@ -66,6 +66,19 @@ public class MediaTests
     }
 
     [Fact]
+    public void RecordingThatReachedTheLimitIsKeptWhole()
+    {
+        using Game game = new Game();
+        game.Started();
+        Voice.BeginRecord();
+        Assert.True(Game.Until(() => !Microphone.IsRecording(null), 25));
+        Assert.True(Voice.EndRecord("d1", "u1", Game.Lua<LuaFunction>("return function(name) vname = name end")));
+        Assert.True(Game.Until(() => Game.Lua<string>("return vname") != null));
+        Voice.DownLoad(Game.Lua<string>("return vname"), Game.Lua<LuaFunction>("return function(clip) vclip = clip end"));
+        Assert.Equal(20f, Game.Lua<AudioClip>("return vclip").length);
+    }
+
+    [Fact]
     public void GeneratedQRCodeDecodesBack()
     {
         Texture2D tex = QRCodePicture.GenerateQRcode("https://example.com/r?id=42", 256, 256);

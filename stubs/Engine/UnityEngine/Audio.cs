@@ -1,5 +1,6 @@
 // Stand-in for the engine's audio: there is no sound card, so playing is a state kept against
-// Time.time, and the microphone records the samples that the host puts in Microphone.input.
+// Time.time, and the microphone records the samples that the host puts in Microphone.input;
+// once a recording has filled its clip, its position reads 0, as on the engine.
 using System;
 
 namespace UnityEngine
@@ -12,6 +13,11 @@ namespace UnityEngine
         public float length
         {
             get { return (float)_samples.Length / _frequency; }
+        }
+
+        public int samples
+        {
+            get { return _samples.Length; }
         }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -109,20 +115,21 @@ namespace UnityEngine
 
         public static bool IsRecording(string deviceName)
         {
-            return GetPosition(deviceName) < _clip?.length * _frequency;
+            GetPosition(deviceName);
+            return _position < _clip?.samples;
         }
 
         public static int GetPosition(string deviceName)
         {
             if (_clip != null)
             {
-                int due = (int)Math.Min(((float)PlayerLoop.clock.Elapsed.TotalSeconds - _startedAt) * _frequency, _clip.length * _frequency);
+                int due = (int)Math.Min(((float)PlayerLoop.clock.Elapsed.TotalSeconds - _startedAt) * _frequency, _clip.samples);
                 float[] heard = new float[due - _position];
                 Array.Copy(input, Math.Min(_position, input.Length), heard, 0, Math.Max(0, Math.Min(heard.Length, input.Length - _position)));
                 _clip.SetData(heard, _position);
                 _position = due;
             }
-            return _position;
+            return _position < _clip?.samples ? _position : 0;
         }
     }
 }
