@@ -19,7 +19,7 @@ public static class QRCodePicture {
     private static IEnumerator _QRCodeShare(string url, string nick, string uid, LuaFunction callback, bool noRefresh=false) {
         string picture =  Application.persistentDataPath + "/qrcode" + uid + ".jpg";
         string thumbImage =  Application.persistentDataPath + "/qrcode" + uid + "_thumb.jpg";
-        string url2 = url + "?nick=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(nick)) + "&uid=" + uid;
+        string url2 = url + "?nick=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(nick))) + "&uid=" + uid;
 
         if (noRefresh && File.Exists(picture) && File.Exists(thumbImage)) {
             yield return null;
@@ -28,7 +28,8 @@ public static class QRCodePicture {
         } else {
             if(File.Exists(picture)){
                 File.Delete(picture);
-            }else if(File.Exists(thumbImage)){
+            }
+            if(File.Exists(thumbImage)){
                 File.Delete(thumbImage);
             }
             downloadPicture (picture, thumbImage, url2, callback);
@@ -53,6 +54,8 @@ public static class QRCodePicture {
                 byte[] _thumbBytes = _thumbTexture.EncodeToJPG (60);
                 File.WriteAllBytes (picture, _bytes);
                 File.WriteAllBytes (thumbImage, _thumbBytes);
+                UnityEngine.Object.Destroy (_texture);
+                UnityEngine.Object.Destroy (_thumbTexture);
                 callback.Call<int>(1);
                 callback.Dispose();
             }else{
@@ -120,6 +123,8 @@ public static class QRCodePicture {
         Texture2D _thumbTexture = ScaleTexture (newTex, (int)twidth, (int)theight);
         byte[] _thumbBytes = _thumbTexture.EncodeToJPG (60);
         File.WriteAllBytes (Application.persistentDataPath + "/" + Path.GetFileNameWithoutExtension(filename) + "_thumb" + Path.GetExtension(filename), _thumbBytes);
+        UnityEngine.Object.Destroy (newTex);
+        UnityEngine.Object.Destroy (_thumbTexture);
     }
 
     private static Color32[] Encode(string textForEncoding, int width, int height){

@@ -49,6 +49,8 @@ public static class TakeScreenShot {
             byte[] thumbBytes = thumb.EncodeToJPG (60);
             File.WriteAllBytes(screenshotpath, bytes);
             File.WriteAllBytes(thumbpath, thumbBytes);
+            Object.Destroy(screenShot);
+            Object.Destroy(thumb);
             if(callback != null) {
                 callback.Call();
                 callback.Dispose();
