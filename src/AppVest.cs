@@ -7,8 +7,8 @@ public class AppVest
 
 	public static int init(string accesskey, string uuid)
 	{
-		AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.cf.msc.sdk.AppVest");
-		return androidJavaObject.CallStatic<int>("init", new object[2] { accesskey, uuid });
+		AndroidJavaObject appVest = new AndroidJavaObject(packageName);
+		return appVest.CallStatic<int>("init", accesskey, uuid);
 	}
 
 	/// <summary>
@@ -17,11 +17,11 @@ public class AppVest
 	/// </summary>
 	public static int getServerIPAndPort(ref securityConnection conn, string host, int port)
 	{
-		AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.cf.msc.sdk.AppVest");
-		AndroidJavaObject androidJavaObject2 = androidJavaObject.CallStatic<AndroidJavaObject>("getServerIPAndPort", new object[2] { host, port });
-		AndroidJavaObject androidJavaObject3 = androidJavaObject2.Call<AndroidJavaObject>("getServerPort");
-		conn.port = androidJavaObject3.Call<int>("intValue");
-		conn.ip = androidJavaObject2.Call<string>("getServerIp");
+		AndroidJavaObject appVest = new AndroidJavaObject(packageName);
+		AndroidJavaObject serverInfo = appVest.CallStatic<AndroidJavaObject>("getServerIPAndPort", host, port);
+		AndroidJavaObject serverPort = serverInfo.Call<AndroidJavaObject>("getServerPort");
+		conn.port = serverPort.Call<int>("intValue");
+		conn.ip = serverInfo.Call<string>("getServerIp");
 		// Returns 0 only when the SDK gave both a non-empty IP and a port other than -1; otherwise
 		// -1.
 		if (conn.ip != "" && conn.port != -1)
@@ -37,8 +37,8 @@ public class AppVest
 	/// </summary>
 	public static int getClientIP(StringBuilder buffer, int buf_size)
 	{
-		AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.cf.msc.sdk.AppVest");
-		string value = androidJavaObject.CallStatic<string>("getClientIP");
+		AndroidJavaObject appVest = new AndroidJavaObject(packageName);
+		string value = appVest.CallStatic<string>("getClientIP");
 		buffer.Append(value);
 		return 0;
 	}
