@@ -105,10 +105,10 @@ public class GameApplication : MonoBehaviour
     {
         string bundle = (string)game_data["bundle"];
         string dir = bundle.Replace('.','/');
-        string[] d = System.IO.Directory.GetFiles(LuaConst.luaResDir + "/" + dir, "*.lua", System.IO.SearchOption.AllDirectories);
+        string[] d = Directory.GetFiles(LuaConst.luaResDir + "/" + dir, "*.lua", SearchOption.AllDirectories);
         foreach (var item in d)
         {
-            string lua_name = bundle + "." + System.IO.Path.ChangeExtension(System.IO.Path.GetRelativePath(LuaConst.luaResDir + "/" + dir, item), null).Replace(System.IO.Path.DirectorySeparatorChar, '.');
+            string lua_name = bundle + "." + Path.ChangeExtension(Path.GetRelativePath(LuaConst.luaResDir + "/" + dir, item), null).Replace(Path.DirectorySeparatorChar, '.');
             (LuaClient.Instance as DSLuaClient).Reload(lua_name);
         }
     }

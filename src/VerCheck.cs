@@ -168,8 +168,7 @@ public class VerCheck : MonoBehaviour {
 
 				Hotupdate.PackUrl = (string)reqInfo["pack_url"];
 
-				Hashtable _plat_data = null;
-				_plat_data = reqInfo["Android"] as Hashtable;
+				Hashtable _plat_data = reqInfo["Android"] as Hashtable;
 				
 				object checkVer = _plat_data[string.Format("check{0}", GameApplication.AppVersion.ToString())];
 				if(null != checkVer)
@@ -372,7 +371,7 @@ public class VerCheck : MonoBehaviour {
 		request.OnProgress += (BestHTTP.HTTPRequest originalRequest, int downloaded, int downloadLength) =>
 		{
 			v_tex_info.text = string.Format("正在下载新的安装包({0}KB/{1}KB)", downloaded / 1024, downloadLength / 1024);
-			_pd.value = (float)downloaded / (float)downloadLength * 100;
+			_pd.value = (float)downloaded / downloadLength * 100;
 			List<byte[]> frams = originalRequest.Response.GetStreamedFragments();
 			if (null != frams)
 			{

@@ -64,10 +64,10 @@ public static class Voice {
     }
 
     static IEnumerator UpLoad(byte[] data, string filename, LuaFunction callback) {
-        byte[] date = DeflateStream.CompressBuffer(data);
+        byte[] compressed = DeflateStream.CompressBuffer(data);
         WWWForm form = new WWWForm();
         form.AddField("name", filename);
-        form.AddBinaryData("post", date, filename);
+        form.AddBinaryData("post", compressed, filename);
         WWW www = new WWW(VoiceUpload, form);
         yield return www;
         if (callback != null) {
